@@ -29,7 +29,7 @@ namespace SyveNor
     /// CTL_CODE layout is device type &lt;&lt; 16 | access &lt;&lt; 14 | function &lt;&lt; 2 |
     /// method. Here 7 &lt;&lt; 16 = 0x00070000.
     /// </summary>
-    private const uint IOCTL_DISK_GET_DRIVE_GEOMETRY = 0x00000007 * (uint) 65536 + (0) * 4 + 0;
+    internal const uint IOCTL_DISK_GET_DRIVE_GEOMETRY = 0x00000007 * (uint) 65536 + (0) * 4 + 0;
     /// <summary>
     /// Same layout: 9 &lt;&lt; 16 + 32 &lt;&lt; 2 + 3 = 0x00090083.
     /// </summary>
@@ -94,7 +94,7 @@ namespace SyveNor
     #region Local Structure definitions
 
     /// <summary>
-    /// AsAny lets IntPtr.Zero or an array stand for either buffer. The byte counts are passed
+    /// AsAny lets null (no buffer) or an array stand for either buffer. The byte counts are passed
     /// separately.
     /// </summary>
     [DllImport ("Kernel32.dll", CharSet=CharSet.Auto)]
@@ -311,8 +311,8 @@ namespace SyveNor
         // Lets reads and writes reach the end of the volume past the file system's own limits. The
         // result is not checked.
         DeviceIoControl(_hFile, IOCTL_ALLOW_EXTENDED_DASD_IO,
-                                IntPtr.Zero, 0,
-                                IntPtr.Zero, 0,
+                                null, 0,
+                                null, 0,
                                 ref cbReturned, IntPtr.Zero);
 
         data = VolumeInfo.GetVolumeInformation(FileName);
@@ -576,11 +576,13 @@ namespace SyveNor
     }
 
     /// <summary>
-    /// Uses the error saved by the last P/Invoke declared with SetLastError.
+    /// Uses the error saved by the last P/Invoke declared with SetLastError, turned into its
+    /// HRESULT here as Marshal.GetHRForLastWin32Error would, which Mono does not implement.
     /// </summary>
     public void ThrowLastWin32Err()
     {
-      Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
+      int error = Marshal.GetLastWin32Error();
+      Marshal.ThrowExceptionForHR(error <= 0 ? error : unchecked((int)0x80070000) | (error & 0xFFFF));
     }
     #endregion
 
