@@ -303,7 +303,7 @@ namespace SyveNor
             {
                 n -= 64;
                 tmp._lo = (ulong)tmp._hi;
-                tmp._hi = 0;
+                tmp._hi >>= 63;
             }
 
             if (n > 0)
@@ -808,6 +808,9 @@ namespace SyveNor
 
                 int digit = (int)s[pos] - (int)'0';
 
+                // one more digit would wrap past 128 bits unnoticed...
+                if (session < 0 || session > MaxValue / 10)
+                    throw new OverflowException();
                 session = session * 10 + digit;
 
                 // detect overflow of a signed Int128...

@@ -134,9 +134,8 @@ namespace SyveNor
                 TextReader reader = new StreamReader(LogServices.Log.LogPath);
                 string line = reader.ReadLine();
 
-                // Copying stops at the first empty line as well as at end of file, so a log with
-                // blank lines is only partly included.
-                while (!String.IsNullOrEmpty(line))
+                // Every line is copied, blank ones included, up to the end of the file.
+                while (line != null)
                 {
                     sb.AppendLine(line);
                     line = reader.ReadLine();

@@ -232,9 +232,14 @@ namespace SyveNor
       {
         if (_hFile == null)
           return;
-        // SetEndOfFile cuts at the OS position, which the FilePointer setter rounds down to
-        // m_Granuality. A value of 5000 gives a length of 4096.
+        // SetEndOfFile cuts at the OS position, which the FilePointer setter leaves on the
+        // rounded-down block start; it is moved on by m_pointerOffset so that 5000 gives 5000.
         FilePointer = value;
+        int iHigh = 0;
+        if (WindowsNativeAPI.SetFilePointer(_hFile, (int)m_pointerOffset, out iHigh,
+             MoveMethod.CurrentFilePos) == INVALID_HANDLE_VALUE)
+          ThrowLastWin32Err();
+        m_pointerOffset = 0;
         if (!SetEndOfFile(_hFile))
           ThrowLastWin32Err();
       }
@@ -487,7 +492,8 @@ namespace SyveNor
 
           FilePointer = m_Size - (long)m_Cache.Length / 2;
           FileIndex = (int)(lastPointer - FilePointer);
-          dwToRead = m_Cache.Length / 2;
+          // The start was rounded down to a block, so the read runs from there to Size.
+          dwToRead = m_Size - m_RoundedOffset;
           // If the requested position lies before Size minus half a cache, the read starts a full
           // cache before Size and reads all of it.
           if (FileIndex < 0)
