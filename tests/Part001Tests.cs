@@ -172,11 +172,13 @@ namespace SyveNor.Tests
             Assert.Throws<FormatException>(() => Int128.Parse("-"));
             Assert.Throws<ArgumentNullException>(() => Int128.Parse(null));
             Assert.Throws<OverflowException>(() => Int128.Parse("170141183460469231731687303715884105729"));
+            Assert.Throws<OverflowException>(() => Int128.Parse("170141183460469231731687303715884105728"));
             Assert.Throws<OverflowException>(() => Int128.Parse("400000000000000000000000000000000000000"));
 
             Int128 value;
             Assert.True(Int128.TryParse("-42", out value));
             Assert.Equal((Int128)(-42), value);
+            Assert.False(Int128.TryParse("+170141183460469231731687303715884105728", out value));
             Assert.False(Int128.TryParse("1e5", out value));
             Assert.Equal((Int128)0, value);
         }

@@ -813,10 +813,10 @@ namespace SyveNor
                     throw new OverflowException();
                 session = session * 10 + digit;
 
-                // detect overflow of a signed Int128...
+                // detect overflow of a signed Int128; only -2^127 may reach the top bit...
                 if ((session._hi & Int64.MinValue) != 0)
                 {
-                    if (session._lo != 0 || (session._hi & Int64.MaxValue) != 0)
+                    if (session._lo != 0 || (session._hi & Int64.MaxValue) != 0 || sign > 0)
                         throw new OverflowException();
                 }
 
