@@ -17,9 +17,12 @@ namespace SyveNor.Tests
             // Compressed chunk: literals a, b, c, then a copy token for offset 3, length 6.
             container.AddRange(new byte[] { 0x05, 0xB0, 0x08, (byte)'a', (byte)'b', (byte)'c', 0x03, 0x20 });
 
-            byte[] result = new Decompression().Decompress(container.ToArray(), container.Count);
+            var decompression = new Decompression();
+            byte[] result = decompression.Decompress(container.ToArray(), container.Count);
 
             Assert.Equal(raw.Concat(Encoding.ASCII.GetBytes("abcabcabc")), result);
+            // The same instance decompresses a second stream from its own start.
+            Assert.Equal(result, decompression.Decompress(container.ToArray(), container.Count));
         }
 
         [Fact]
@@ -47,6 +50,7 @@ namespace SyveNor.Tests
         public void FillsEveryField()
         {
             byte[] dir = Record(0x01, BitConverter.GetBytes(3))
+                .Concat(Record(0x4A, BitConverter.GetBytes(0x6B)))
                 .Concat(Record(0x02, BitConverter.GetBytes(0x409)))
                 .Concat(Record(0x14, BitConverter.GetBytes(0x409)))
                 .Concat(Record(0x03, BitConverter.GetBytes((ushort)1252)))
@@ -118,6 +122,8 @@ namespace SyveNor.Tests
             Int128.DivMod(7, -2, out q, out r);
             Assert.Equal((Int128)(-3), q);
             Assert.Equal((Int128)1, r);
+            Assert.Throws<DivideByZeroException>(() => Big / 0);
+            Assert.Throws<DivideByZeroException>(() => Big % 0);
         }
 
         [Fact]
@@ -130,6 +136,7 @@ namespace SyveNor.Tests
             Assert.Equal((Int128)(-4), (Int128)(-1) << 2);
             Assert.Equal((Int128)(-1), (Int128)(-1) >> 5);
             Assert.Equal((Int128)(-2), new Int128(0, -2) >> 64);
+            Assert.Equal((Int128)(-1), (Int128)(-5) >> 200);
             Assert.Equal((Int128)0, (Int128)1 << 128);
             Assert.Equal((Int128)4, (Int128)6 & 12);
             Assert.Equal((Int128)14, (Int128)6 | 12);

@@ -13,6 +13,9 @@ namespace SyveNor
         public byte[] Decompress(byte[] CompressedContainer, int StreamSize)
         {
             CompressedRecordEnd = StreamSize;
+            // Each call starts afresh, so that one instance can decompress several streams.
+            CompressedCurrent = DecompressedCurrent = 0;
+            DecompressedBuffer.Clear();
 
             if (CompressedContainer[CompressedCurrent] == (byte)0x01)
             {

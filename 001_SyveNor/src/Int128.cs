@@ -292,10 +292,10 @@ namespace SyveNor
             if (n <= 0)
                 return a;
 
-            // Beyond 127, all bits would be shifted out and the output 
-            // would be equal to 0.
+            // Beyond 127, all bits would be shifted out and only the sign 
+            // would be left: 0, or -1 for a negative value.
             if (n > 127)
-                return (Int128)0;
+                return a < 0 ? (Int128)(-1) : (Int128)0;
 
             Int128 tmp = a;
 
@@ -397,6 +397,9 @@ namespace SyveNor
         public static void UnsignedDivMod(Int128 dividend, Int128 divisor,
             out Int128 quotient, out Int128 remainder)
         {
+            if (divisor == 0)
+                throw new DivideByZeroException();
+
             quotient = dividend;
             remainder = (Int128)0;
 
@@ -687,7 +690,7 @@ namespace SyveNor
 
         public string ToString(string format, IFormatProvider formatProvider)
         {
-            if (format == null)
+            if (String.IsNullOrEmpty(format))
                 return FormatNumber(false);
 
             if (format[0] == 'X' || format[0] == 'x')
@@ -798,7 +801,7 @@ namespace SyveNor
                 sign = -1;
             }
 
-            if (pos >= s.Length)
+            if (pos >= s.Length || !Char.IsDigit(s[pos]))
                 throw new FormatException("Input string was not in a correct format.");
 
             while (pos < s.Length)

@@ -78,6 +78,20 @@ namespace SyveNor
                         }
 
                     // =======================================================================
+                    //                       PROJECTCOMPATVERSION
+                    // =======================================================================
+                    case 0x4A:
+                        {
+                            index = index + 2;
+                            int Size = DecodedStreamBytes[index] +
+                                      (256 * DecodedStreamBytes[index + 1]) +
+                                      (65536 * DecodedStreamBytes[index + 2]) +
+                                      (16777216 * DecodedStreamBytes[index + 3]);
+                            index = index + 4 + Size;
+                            break;
+                        }
+
+                    // =======================================================================
                     //                            PROJECTLCID 
                     // =======================================================================
                     case 0x02:
