@@ -67,6 +67,19 @@ namespace SyveNor.Tests
                 Assert.Equal(new byte[300], buffer);
                 Assert.Equal(4000, file.PreviousFilePointer);
             }
+
+            // Without a seek, each read goes on from where the last one left the position.
+            using (var file = new WinApiFile(MakeFile(10000), EFileAccess.GenericRead))
+            {
+                byte[] buffer = new byte[50];
+                file.Read(ref buffer, 100L);
+                Assert.Equal(50u, file.Read(ref buffer, 50u));
+                Assert.Equal(expected.Skip(8292).Take(50), buffer);
+                file.FilePointer = 8300;
+                file.Read(ref buffer, 50u);
+                Assert.Equal(50u, file.Read(ref buffer, 50u));   // from the cache
+                Assert.Equal(expected.Skip(8350).Take(50), buffer);
+            }
         }
 
         [Fact]
@@ -96,6 +109,9 @@ namespace SyveNor.Tests
                     byte[] buffer = new byte[100];
                     disk.Read(ref buffer, 4500L);
                     Assert.Equal(Pattern(4600).Skip(4500), buffer);
+                    buffer = new byte[200];
+                    Assert.Equal(108, disk.Read(ref buffer, 4500L));   // only the bytes before Size
+                    buffer = new byte[100];
                     Assert.Equal(0, disk.Read(ref buffer, 4608L));
                 }
             }

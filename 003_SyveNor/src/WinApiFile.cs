@@ -206,10 +206,14 @@ namespace SyveNor
       }
       set
       {
-        // The name is trimmed, and a null or empty name closes the current handle.
+        // The name is trimmed, and a null or empty name closes the current handle, if any.
         _sFileName = (value == null? "": value.Trim());
-        if (_sFileName.Length == 0)
+        if (_sFileName.Length == 0 && _hFile != null)
+        {
           WindowsNativeAPI.CloseHandle(_hFile);
+          _hFile.SetHandleAsInvalid();
+          _hFile = null;
+        }
       }
     }
 
@@ -466,6 +470,8 @@ namespace SyveNor
         // Cache hit: the cache was filled from this same block and the request fits in its first
         // half, so no device read happens. Copies buffer.Length bytes, not cbToRead.
         Buffer.BlockCopy(m_Cache, (int)m_pointerOffset, buffer, 0, buffer.Length);
+        // The logical position moves on past the bytes handed out, as a device read does.
+        FilePointer += Math.Min(cbToRead, (uint)buffer.Length);
         return Math.Min(cbToRead, (uint)buffer.Length);
       }
 
@@ -518,8 +524,13 @@ namespace SyveNor
         ThrowLastWin32Err();
 
       Buffer.BlockCopy(m_Cache, (int)m_pointerOffset + FileIndex, buffer, 0, buffer.Length); 
-      // Records which block the cache now starts at, for the hit test above.
+      // Only the bytes read from the requested position on count; near Size that is fewer than
+      // the rounded request.
+      uint cbFromPosition = cbRead - (uint)((int)m_pointerOffset + FileIndex);
+      // Records which block the cache now starts at, for the hit test above, and that the OS
+      // position, which m_RoundedOffset follows, has moved on by the bytes read.
       m_CachePosition =  m_RoundedOffset;
+      m_RoundedOffset += cbRead;
 
       // Left is how far the reported position ran past start + cbToRead. For example, with start
       // 100, cbToRead 4096 and cbRead 8192, the OS is at 8192 and the pointer at 8292, and
@@ -530,8 +541,9 @@ namespace SyveNor
         FilePointer -= Left;
       }
 
-      // At most buffer.Length, the bytes ReadFile returned, and the rounded request.
-      return ( (uint) Math.Min((uint)buffer.Length, Math.Min(cbRead, cbToRead)));
+      // At most buffer.Length, the bytes ReadFile returned from the position, and the rounded
+      // request.
+      return ( (uint) Math.Min((uint)buffer.Length, Math.Min(cbFromPosition, cbToRead)));
     }
 
     /// <summary>
