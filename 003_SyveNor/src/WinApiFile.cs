@@ -149,8 +149,8 @@ namespace SyveNor
     private SafeFileHandle    _hFile = null;
     string                    _sFileName = "";
     bool                      _fDisposed = false;
-    long                      m_RoundedOffset = 0;   // beginning of the cached
-                                                     // memory relative
+    long                      m_RoundedOffset = 0;   // OS position (a block start
+                                                     // after a seek) relative
                                                      // to the beginning of the file
     long                      m_pointerOffset = 0;   // current offset
     long                      m_PrevousFilePointer = 0;// = m_pointerOffset
