@@ -13,26 +13,26 @@ namespace SyveNor
     {
 		private Exception m_ex;
         private System.ComponentModel.IContainer components;
-        private System.Windows.Forms.Button buttonCloseApplicatin;
+        private System.Windows.Forms.Button buttonCloseApplication;
         private System.Windows.Forms.Button buttonContinue;
         private Panel panelButtons;
         private Button buttonSendEmail;
         private Panel panel3;
         private RichTextBox richTextBoxStackTrace;
-        private Panel panel2;
-        private Label label1;
-        private RichTextBox richTextBoxSystemInfo;
         private Panel panelStackTraceLabel;
         private Label labelStackTrace;
-        private RichTextBox richTextBoxTargerSite;
-        private Panel panel1;
+        private RichTextBox richTextBoxSystemInfo;
+        private Panel panelSystemInfoLabel;
+        private Label labelSystemInfo;
+        private RichTextBox richTextBoxTargetSite;
+        private Panel panelTargetSiteLabel;
         private Label labelTargetSite;
         private RichTextBox richTextBoxSource;
         private Panel panelSourceLabel;
         private Label labelSource;
         private RichTextBox richTextBoxErrorMessage;
         private Panel panelSecondLabel;
-        private Label label2;
+        private Label labelErrorMessage;
         private Panel panelFirstLabel;
         private Label label5;
         private Label label4;
@@ -55,7 +55,7 @@ namespace SyveNor
 				m_ex = value;
 				this.richTextBoxErrorMessage.Text = m_ex.Message;
 				this.richTextBoxSource.Text = m_ex.Source;
-				this.richTextBoxTargerSite.Text = m_ex.TargetSite.ToString();
+				this.richTextBoxTargetSite.Text = m_ex.TargetSite.ToString();
 				this.richTextBoxStackTrace.Text = m_ex.StackTrace;
 			}
 		}
@@ -63,7 +63,7 @@ namespace SyveNor
 		/// Close Application handler. Continue has no handler and closes the dialog through its
 		/// DialogResult of Cancel.
 		/// </summary>
-		private void Button1Click(object sender, System.EventArgs e)
+		private void buttonCloseApplication_Click(object sender, System.EventArgs e)
 		{
 			// Kill ends the process at once, without running closing handlers or pending finally
 			// blocks.
@@ -203,49 +203,49 @@ namespace SyveNor
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ErrorDialog));
-            this.buttonCloseApplicatin = new System.Windows.Forms.Button();
+            this.buttonCloseApplication = new System.Windows.Forms.Button();
             this.buttonContinue = new System.Windows.Forms.Button();
             this.panelButtons = new System.Windows.Forms.Panel();
             this.buttonSendEmail = new System.Windows.Forms.Button();
             this.panel3 = new System.Windows.Forms.Panel();
             this.richTextBoxStackTrace = new System.Windows.Forms.RichTextBox();
-            this.panel2 = new System.Windows.Forms.Panel();
-            this.label1 = new System.Windows.Forms.Label();
-            this.richTextBoxSystemInfo = new System.Windows.Forms.RichTextBox();
             this.panelStackTraceLabel = new System.Windows.Forms.Panel();
             this.labelStackTrace = new System.Windows.Forms.Label();
-            this.richTextBoxTargerSite = new System.Windows.Forms.RichTextBox();
-            this.panel1 = new System.Windows.Forms.Panel();
+            this.richTextBoxSystemInfo = new System.Windows.Forms.RichTextBox();
+            this.panelSystemInfoLabel = new System.Windows.Forms.Panel();
+            this.labelSystemInfo = new System.Windows.Forms.Label();
+            this.richTextBoxTargetSite = new System.Windows.Forms.RichTextBox();
+            this.panelTargetSiteLabel = new System.Windows.Forms.Panel();
             this.labelTargetSite = new System.Windows.Forms.Label();
             this.richTextBoxSource = new System.Windows.Forms.RichTextBox();
             this.panelSourceLabel = new System.Windows.Forms.Panel();
             this.labelSource = new System.Windows.Forms.Label();
             this.richTextBoxErrorMessage = new System.Windows.Forms.RichTextBox();
             this.panelSecondLabel = new System.Windows.Forms.Panel();
-            this.label2 = new System.Windows.Forms.Label();
+            this.labelErrorMessage = new System.Windows.Forms.Label();
             this.panelFirstLabel = new System.Windows.Forms.Panel();
             this.label5 = new System.Windows.Forms.Label();
             this.label4 = new System.Windows.Forms.Label();
             this.label3 = new System.Windows.Forms.Label();
             this.panelButtons.SuspendLayout();
             this.panel3.SuspendLayout();
-            this.panel2.SuspendLayout();
             this.panelStackTraceLabel.SuspendLayout();
-            this.panel1.SuspendLayout();
+            this.panelSystemInfoLabel.SuspendLayout();
+            this.panelTargetSiteLabel.SuspendLayout();
             this.panelSourceLabel.SuspendLayout();
             this.panelSecondLabel.SuspendLayout();
             this.panelFirstLabel.SuspendLayout();
             this.SuspendLayout();
             // 
-            // buttonCloseApplicatin
+            // buttonCloseApplication
             // 
-            this.buttonCloseApplicatin.Location = new System.Drawing.Point(3, 13);
-            this.buttonCloseApplicatin.Name = "buttonCloseApplicatin";
-            this.buttonCloseApplicatin.Size = new System.Drawing.Size(114, 23);
-            this.buttonCloseApplicatin.TabIndex = 0;
-            this.buttonCloseApplicatin.Text = "Clo&se Application";
-            this.buttonCloseApplicatin.UseVisualStyleBackColor = true;
-            this.buttonCloseApplicatin.Click += new System.EventHandler(this.Button1Click);
+            this.buttonCloseApplication.Location = new System.Drawing.Point(3, 13);
+            this.buttonCloseApplication.Name = "buttonCloseApplication";
+            this.buttonCloseApplication.Size = new System.Drawing.Size(114, 23);
+            this.buttonCloseApplication.TabIndex = 0;
+            this.buttonCloseApplication.Text = "Clo&se Application";
+            this.buttonCloseApplication.UseVisualStyleBackColor = true;
+            this.buttonCloseApplication.Click += new System.EventHandler(this.buttonCloseApplication_Click);
             // 
             // buttonContinue
             // 
@@ -261,7 +261,7 @@ namespace SyveNor
             // panelButtons
             // 
             this.panelButtons.Controls.Add(this.buttonSendEmail);
-            this.panelButtons.Controls.Add(this.buttonCloseApplicatin);
+            this.panelButtons.Controls.Add(this.buttonCloseApplication);
             this.panelButtons.Controls.Add(this.buttonContinue);
             this.panelButtons.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.panelButtons.Location = new System.Drawing.Point(14, 449);
@@ -283,11 +283,11 @@ namespace SyveNor
             // 
             this.panel3.BackColor = System.Drawing.SystemColors.ControlDarkDark;
             this.panel3.Controls.Add(this.richTextBoxStackTrace);
-            this.panel3.Controls.Add(this.panel2);
-            this.panel3.Controls.Add(this.richTextBoxSystemInfo);
             this.panel3.Controls.Add(this.panelStackTraceLabel);
-            this.panel3.Controls.Add(this.richTextBoxTargerSite);
-            this.panel3.Controls.Add(this.panel1);
+            this.panel3.Controls.Add(this.richTextBoxSystemInfo);
+            this.panel3.Controls.Add(this.panelSystemInfoLabel);
+            this.panel3.Controls.Add(this.richTextBoxTargetSite);
+            this.panel3.Controls.Add(this.panelTargetSiteLabel);
             this.panel3.Controls.Add(this.richTextBoxSource);
             this.panel3.Controls.Add(this.panelSourceLabel);
             this.panel3.Controls.Add(this.richTextBoxErrorMessage);
@@ -311,26 +311,26 @@ namespace SyveNor
             this.richTextBoxStackTrace.TabIndex = 17;
             this.richTextBoxStackTrace.Text = "";
             // 
-            // panel2
+            // panelStackTraceLabel
             // 
-            this.panel2.BackColor = System.Drawing.SystemColors.ActiveCaption;
-            this.panel2.Controls.Add(this.label1);
-            this.panel2.Dock = System.Windows.Forms.DockStyle.Top;
-            this.panel2.Location = new System.Drawing.Point(1, 314);
-            this.panel2.Name = "panel2";
-            this.panel2.Padding = new System.Windows.Forms.Padding(3, 4, 0, 0);
-            this.panel2.Size = new System.Drawing.Size(630, 23);
-            this.panel2.TabIndex = 16;
+            this.panelStackTraceLabel.BackColor = System.Drawing.SystemColors.ActiveCaption;
+            this.panelStackTraceLabel.Controls.Add(this.labelStackTrace);
+            this.panelStackTraceLabel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.panelStackTraceLabel.Location = new System.Drawing.Point(1, 314);
+            this.panelStackTraceLabel.Name = "panelStackTraceLabel";
+            this.panelStackTraceLabel.Padding = new System.Windows.Forms.Padding(3, 4, 0, 0);
+            this.panelStackTraceLabel.Size = new System.Drawing.Size(630, 23);
+            this.panelStackTraceLabel.TabIndex = 16;
             // 
-            // label1
+            // labelStackTrace
             // 
-            this.label1.AutoSize = true;
-            this.label1.Dock = System.Windows.Forms.DockStyle.Left;
-            this.label1.Location = new System.Drawing.Point(3, 4);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(69, 13);
-            this.label1.TabIndex = 0;
-            this.label1.Text = "Stack Trace:";
+            this.labelStackTrace.AutoSize = true;
+            this.labelStackTrace.Dock = System.Windows.Forms.DockStyle.Left;
+            this.labelStackTrace.Location = new System.Drawing.Point(3, 4);
+            this.labelStackTrace.Name = "labelStackTrace";
+            this.labelStackTrace.Size = new System.Drawing.Size(69, 13);
+            this.labelStackTrace.TabIndex = 0;
+            this.labelStackTrace.Text = "Stack Trace:";
             // 
             // richTextBoxSystemInfo
             // 
@@ -342,47 +342,47 @@ namespace SyveNor
             this.richTextBoxSystemInfo.TabIndex = 15;
             this.richTextBoxSystemInfo.Text = "";
             // 
-            // panelStackTraceLabel
+            // panelSystemInfoLabel
             // 
-            this.panelStackTraceLabel.BackColor = System.Drawing.SystemColors.ActiveCaption;
-            this.panelStackTraceLabel.Controls.Add(this.labelStackTrace);
-            this.panelStackTraceLabel.Dock = System.Windows.Forms.DockStyle.Top;
-            this.panelStackTraceLabel.Location = new System.Drawing.Point(1, 225);
-            this.panelStackTraceLabel.Name = "panelStackTraceLabel";
-            this.panelStackTraceLabel.Padding = new System.Windows.Forms.Padding(3, 4, 0, 0);
-            this.panelStackTraceLabel.Size = new System.Drawing.Size(630, 24);
-            this.panelStackTraceLabel.TabIndex = 13;
+            this.panelSystemInfoLabel.BackColor = System.Drawing.SystemColors.ActiveCaption;
+            this.panelSystemInfoLabel.Controls.Add(this.labelSystemInfo);
+            this.panelSystemInfoLabel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.panelSystemInfoLabel.Location = new System.Drawing.Point(1, 225);
+            this.panelSystemInfoLabel.Name = "panelSystemInfoLabel";
+            this.panelSystemInfoLabel.Padding = new System.Windows.Forms.Padding(3, 4, 0, 0);
+            this.panelSystemInfoLabel.Size = new System.Drawing.Size(630, 24);
+            this.panelSystemInfoLabel.TabIndex = 13;
             // 
-            // labelStackTrace
+            // labelSystemInfo
             // 
-            this.labelStackTrace.AutoSize = true;
-            this.labelStackTrace.Dock = System.Windows.Forms.DockStyle.Left;
-            this.labelStackTrace.Location = new System.Drawing.Point(3, 4);
-            this.labelStackTrace.Name = "labelStackTrace";
-            this.labelStackTrace.Size = new System.Drawing.Size(65, 13);
-            this.labelStackTrace.TabIndex = 0;
-            this.labelStackTrace.Text = "System Info:";
+            this.labelSystemInfo.AutoSize = true;
+            this.labelSystemInfo.Dock = System.Windows.Forms.DockStyle.Left;
+            this.labelSystemInfo.Location = new System.Drawing.Point(3, 4);
+            this.labelSystemInfo.Name = "labelSystemInfo";
+            this.labelSystemInfo.Size = new System.Drawing.Size(65, 13);
+            this.labelSystemInfo.TabIndex = 0;
+            this.labelSystemInfo.Text = "System Info:";
             // 
-            // richTextBoxTargerSite
+            // richTextBoxTargetSite
             // 
-            this.richTextBoxTargerSite.BorderStyle = System.Windows.Forms.BorderStyle.None;
-            this.richTextBoxTargerSite.Dock = System.Windows.Forms.DockStyle.Top;
-            this.richTextBoxTargerSite.Location = new System.Drawing.Point(1, 197);
-            this.richTextBoxTargerSite.Name = "richTextBoxTargerSite";
-            this.richTextBoxTargerSite.Size = new System.Drawing.Size(630, 28);
-            this.richTextBoxTargerSite.TabIndex = 12;
-            this.richTextBoxTargerSite.Text = "";
+            this.richTextBoxTargetSite.BorderStyle = System.Windows.Forms.BorderStyle.None;
+            this.richTextBoxTargetSite.Dock = System.Windows.Forms.DockStyle.Top;
+            this.richTextBoxTargetSite.Location = new System.Drawing.Point(1, 197);
+            this.richTextBoxTargetSite.Name = "richTextBoxTargetSite";
+            this.richTextBoxTargetSite.Size = new System.Drawing.Size(630, 28);
+            this.richTextBoxTargetSite.TabIndex = 12;
+            this.richTextBoxTargetSite.Text = "";
             // 
-            // panel1
+            // panelTargetSiteLabel
             // 
-            this.panel1.BackColor = System.Drawing.SystemColors.ActiveCaption;
-            this.panel1.Controls.Add(this.labelTargetSite);
-            this.panel1.Dock = System.Windows.Forms.DockStyle.Top;
-            this.panel1.Location = new System.Drawing.Point(1, 175);
-            this.panel1.Name = "panel1";
-            this.panel1.Padding = new System.Windows.Forms.Padding(3, 4, 0, 0);
-            this.panel1.Size = new System.Drawing.Size(630, 22);
-            this.panel1.TabIndex = 11;
+            this.panelTargetSiteLabel.BackColor = System.Drawing.SystemColors.ActiveCaption;
+            this.panelTargetSiteLabel.Controls.Add(this.labelTargetSite);
+            this.panelTargetSiteLabel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.panelTargetSiteLabel.Location = new System.Drawing.Point(1, 175);
+            this.panelTargetSiteLabel.Name = "panelTargetSiteLabel";
+            this.panelTargetSiteLabel.Padding = new System.Windows.Forms.Padding(3, 4, 0, 0);
+            this.panelTargetSiteLabel.Size = new System.Drawing.Size(630, 22);
+            this.panelTargetSiteLabel.TabIndex = 11;
             // 
             // labelTargetSite
             // 
@@ -438,7 +438,7 @@ namespace SyveNor
             // panelSecondLabel
             // 
             this.panelSecondLabel.BackColor = System.Drawing.SystemColors.ActiveCaption;
-            this.panelSecondLabel.Controls.Add(this.label2);
+            this.panelSecondLabel.Controls.Add(this.labelErrorMessage);
             this.panelSecondLabel.Dock = System.Windows.Forms.DockStyle.Top;
             this.panelSecondLabel.Location = new System.Drawing.Point(1, 75);
             this.panelSecondLabel.Name = "panelSecondLabel";
@@ -446,16 +446,16 @@ namespace SyveNor
             this.panelSecondLabel.Size = new System.Drawing.Size(630, 22);
             this.panelSecondLabel.TabIndex = 7;
             // 
-            // label2
+            // labelErrorMessage
             // 
-            this.label2.AutoSize = true;
-            this.label2.Dock = System.Windows.Forms.DockStyle.Left;
-            this.label2.Location = new System.Drawing.Point(3, 6);
-            this.label2.Margin = new System.Windows.Forms.Padding(3);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(75, 13);
-            this.label2.TabIndex = 0;
-            this.label2.Text = "ErrorMessage:";
+            this.labelErrorMessage.AutoSize = true;
+            this.labelErrorMessage.Dock = System.Windows.Forms.DockStyle.Left;
+            this.labelErrorMessage.Location = new System.Drawing.Point(3, 6);
+            this.labelErrorMessage.Margin = new System.Windows.Forms.Padding(3);
+            this.labelErrorMessage.Name = "labelErrorMessage";
+            this.labelErrorMessage.Size = new System.Drawing.Size(75, 13);
+            this.labelErrorMessage.TabIndex = 0;
+            this.labelErrorMessage.Text = "ErrorMessage:";
             // 
             // panelFirstLabel
             // 
@@ -513,12 +513,12 @@ namespace SyveNor
             this.Load += new System.EventHandler(this.ErrorDialog_Load);
             this.panelButtons.ResumeLayout(false);
             this.panel3.ResumeLayout(false);
-            this.panel2.ResumeLayout(false);
-            this.panel2.PerformLayout();
             this.panelStackTraceLabel.ResumeLayout(false);
             this.panelStackTraceLabel.PerformLayout();
-            this.panel1.ResumeLayout(false);
-            this.panel1.PerformLayout();
+            this.panelSystemInfoLabel.ResumeLayout(false);
+            this.panelSystemInfoLabel.PerformLayout();
+            this.panelTargetSiteLabel.ResumeLayout(false);
+            this.panelTargetSiteLabel.PerformLayout();
             this.panelSourceLabel.ResumeLayout(false);
             this.panelSourceLabel.PerformLayout();
             this.panelSecondLabel.ResumeLayout(false);

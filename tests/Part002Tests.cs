@@ -41,7 +41,7 @@ namespace SyveNor.Tests
                 dialog.Show();
                 Assert.Equal("Disk on fire", Text(dialog, "richTextBoxErrorMessage"));
                 Assert.Equal(typeof(ErrorDialogTests).Assembly.GetName().Name, Text(dialog, "richTextBoxSource"));
-                Assert.Equal("SyveNor.ErrorDialog Open()", Text(dialog, "richTextBoxTargerSite"));
+                Assert.Equal("SyveNor.ErrorDialog Open()", Text(dialog, "richTextBoxTargetSite"));
                 Assert.Contains("ErrorDialogTests.Open", Text(dialog, "richTextBoxStackTrace"));
                 string system = Text(dialog, "richTextBoxSystemInfo");
                 Assert.Contains("Platform: " + Environment.OSVersion.Platform, system);

@@ -14,7 +14,7 @@ namespace SyveNor.Tests
             if (args.Length != 1 || args[0] != "close-application")
                 return 2;
             ErrorDialog dialog = ErrorDialogTests.Open();
-            dialog.Shown += (s, e) => ErrorDialogTests.Click(dialog, "buttonCloseApplicatin");
+            dialog.Shown += (s, e) => ErrorDialogTests.Click(dialog, "buttonCloseApplication");
             dialog.ShowDialog();
             Console.WriteLine("returned");
             return 0;
