@@ -3,16 +3,13 @@ using System.Runtime.InteropServices;
 using System.IO;
 using Microsoft.Win32.SafeHandles;
 using System.Threading;
-using SyveNor;
 using PInvoke;
-
-using LARGE_INTEGER = System.Int64;
 
 namespace SyveNor
 {
   /// <summary>
   /// Wraps one Win32 handle to a file, physical disk or volume. Reads go through m_Cache, aligned
-  /// to m_Granuality, because disk and volume handles accept only sector-aligned offsets and
+  /// to m_Granularity, because disk and volume handles accept only sector-aligned offsets and
   /// lengths. Size is set only for disk and volume paths; 0 means unknown.
   /// </summary>
   public class WinApiFile: IDisposable
@@ -153,13 +150,13 @@ namespace SyveNor
                                                      // after a seek) relative
                                                      // to the beginning of the file
     long                      m_pointerOffset = 0;   // current offset
-    long                      m_PrevousFilePointer = 0;// = m_pointerOffset
+    long                      m_PreviousFilePointer = 0;// FilePointer before the last read
     int                       m_SearchAdjustmen = 0;   // move back and forward
     long                      m_Size = 0;
     /// <summary>
     /// Alignment unit for seeks and reads. 4096 is a multiple of both 512- and 4096-byte sectors.
     /// </summary>
-    uint                      m_Granuality = 4096;
+    uint                      m_Granularity = 4096;
     /// <summary>
     /// Rounded offset the cache was filled from. It is compared against m_RoundedOffset to detect a
     /// cache hit.
@@ -186,7 +183,7 @@ namespace SyveNor
       get
       {
         // Only checks that a handle object is held.
-        return (_hFile == null? false: true);
+        return _hFile != null;
       }
     }
 
@@ -360,7 +357,7 @@ namespace SyveNor
     {
       get
       {
-        return m_PrevousFilePointer;
+        return m_PreviousFilePointer;
       }
     }
  
@@ -406,7 +403,7 @@ namespace SyveNor
         {
           // For example, 10000 gives m_RoundedOffset 8192 and m_pointerOffset 1808. The OS seeks
           // to 8192 and the getter reports 10000.
-          m_RoundedOffset = (value / m_Granuality) * m_Granuality;
+          m_RoundedOffset = (value / m_Granularity) * m_Granularity;
           m_pointerOffset = value - m_RoundedOffset;
           // Splits the 64-bit offset into the low and high 32-bit halves that SetFilePointer
           // takes.
@@ -461,7 +458,7 @@ namespace SyveNor
         return 0;
 
       // With 4096, a request of 100 becomes 4096, 4096 stays 4096, and 4097 becomes 8192.
-      cbToRead = (cbToRead - 1) / m_Granuality * m_Granuality + m_Granuality;
+      cbToRead = (cbToRead - 1) / m_Granularity * m_Granularity + m_Granularity;
         // Round up to a multiple of the granularity
 
       if (m_CachePosition == m_RoundedOffset &&
@@ -476,13 +473,13 @@ namespace SyveNor
       }
 
       // Twice the rounded request, so a request starting anywhere in the first block still fits;
-      // m_pointerOffset is always below m_Granuality.
+      // m_pointerOffset is always below m_Granularity.
       if (m_Cache.Length < cbToRead * 2)
         m_Cache = new byte[cbToRead * 2];
 
       uint cbRead = 0;
       // Logical position before this read, exposed as PreviousFilePointer.
-      m_PrevousFilePointer = FilePointer;
+      m_PreviousFilePointer = FilePointer;
       long dwToRead = m_Cache.Length;
       int FileIndex = 0;
 
@@ -496,7 +493,7 @@ namespace SyveNor
           // need to read one more time not less than the buffer length
           long lastPointer = FilePointer;
 
-          FilePointer = m_Size - (long)m_Cache.Length / 2;
+          FilePointer = m_Size - m_Cache.Length / 2;
           FileIndex = (int)(lastPointer - FilePointer);
           // The start was rounded down to a block, so the read runs from there to Size.
           dwToRead = m_Size - m_RoundedOffset;
@@ -509,7 +506,7 @@ namespace SyveNor
             dwToRead =  m_Cache.Length;
             // Sized to the bytes from the requested position to Size, less the new start's
             // m_pointerOffset.
-            buffer = new byte[m_Size - FilePointer - (int)m_pointerOffset - FileIndex];
+            buffer = new byte[m_Size - FilePointer - m_pointerOffset - FileIndex];
             cbToRead = (uint)buffer.Length;
           }
         }
@@ -543,7 +540,7 @@ namespace SyveNor
 
       // At most buffer.Length, the bytes ReadFile returned from the position, and the rounded
       // request.
-      return ( (uint) Math.Min((uint)buffer.Length, Math.Min(cbFromPosition, cbToRead)));
+      return Math.Min((uint)buffer.Length, Math.Min(cbFromPosition, cbToRead));
     }
 
     /// <summary>
