@@ -266,7 +266,7 @@ namespace SyveNor
             // Beyond 127, all bits would be shifted out and the output 
             // would be equal to 0.
             if (n > 127)
-                return (Int128)0;
+                return 0;
 
             Int128 tmp = a;
             if (n > 63)
@@ -295,7 +295,7 @@ namespace SyveNor
             // Beyond 127, all bits would be shifted out and only the sign 
             // would be left: 0, or -1 for a negative value.
             if (n > 127)
-                return a < 0 ? (Int128)(-1) : (Int128)0;
+                return a < 0 ? -1 : 0;
 
             Int128 tmp = a;
 
@@ -371,13 +371,13 @@ namespace SyveNor
             {
                 // Only the partial products that land below bit 128 are kept.
                 ulong part;
-                Int128 r1 = (Int128)(bLL * aLL);
-                Int128 r2 = (Int128)(bLL * aLH);
+                Int128 r1 = bLL * aLL;
+                Int128 r2 = bLL * aLH;
                 r2 <<= 32;
                 Int128 r3 = new Int128(0, (Int64)bLL * aHL);
                 part = bLL * aHH;
                 Int128 r4 = new Int128(0, (Int64)part << 32);
-                Int128 r5 = (Int128)(bLH * aLL);
+                Int128 r5 = bLH * aLL;
                 r5 <<= 32;
                 Int128 r6 = new Int128(0, (Int64)bLH * aLH);
                 part = bLH * aHL;
@@ -388,9 +388,7 @@ namespace SyveNor
                 part = bHH * aLL;
                 Int128 r10 = new Int128(0, (Int64)part << 32);
 
-                Int128 result = r1 + r2 + r3 + r4 + r5 + r6 + r7 + r8 + r9 + r10;
-
-                return result;
+                return r1 + r2 + r3 + r4 + r5 + r6 + r7 + r8 + r9 + r10;
             }
         }
 
@@ -401,7 +399,7 @@ namespace SyveNor
                 throw new DivideByZeroException();
 
             quotient = dividend;
-            remainder = (Int128)0;
+            remainder = 0;
 
             for (int i = 0; i < 128; i++)
             {
@@ -433,21 +431,21 @@ namespace SyveNor
             if (dividend < 0)
             {
                 dividend = -dividend;
-                qsign = -1;
+                rsign = -1;
             }
 
             if (divisor < 0)
             {
                 divisor = -divisor;
-                rsign = -1;
+                qsign = -1;
             }
 
-            rsign *= qsign;
+            qsign *= rsign;
 
             UnsignedDivMod(dividend, divisor, out quotient, out remainder);
 
-            quotient *= rsign;
-            remainder *= qsign;
+            quotient *= qsign;
+            remainder *= rsign;
 
         }
 
@@ -724,7 +722,7 @@ namespace SyveNor
                         nDigits = 1;
                     }
                 }
-                UnsignedDivMod(tmp, (Int128)10, out tmp, out cur);
+                UnsignedDivMod(tmp, 10, out tmp, out cur);
                 sb.Append((char)(cur + '0'));
             }
             while (tmp > 0);
@@ -759,11 +757,11 @@ namespace SyveNor
             // digit, and so on.
             Int128 tmp = this;
             int ich = 31;
-            while (tmp != (Int128)0)
+            while (tmp != 0)
             {
                 Int128 remainder;
                 Int128 quotient;
-                UnsignedDivMod(tmp, (Int128)0x10, out quotient, out remainder);
+                UnsignedDivMod(tmp, 0x10, out quotient, out remainder);
                 tmp = quotient;
                 int digit = (int)remainder;
                 char cDigit = (char)(digit < 10 ? '0' + digit : 'A' + (digit - 10));
@@ -775,11 +773,11 @@ namespace SyveNor
 
         #endregion //  IFormattable
 
-        #region Add Methods to actually work with the data type.
+        #region Parsing
 
         public static Int128 Parse(string s)
         {
-            Int128 session = 0;
+            Int128 value = 0;
 
             if (s == null)
                 throw new ArgumentNullException("s");
@@ -809,17 +807,17 @@ namespace SyveNor
                 if (!Char.IsDigit(s[pos]))
                     break;
 
-                int digit = (int)s[pos] - (int)'0';
+                int digit = s[pos] - '0';
 
                 // one more digit would wrap past 128 bits unnoticed...
-                if (session < 0 || session > MaxValue / 10)
+                if (value < 0 || value > MaxValue / 10)
                     throw new OverflowException();
-                session = session * 10 + digit;
+                value = value * 10 + digit;
 
                 // detect overflow of a signed Int128; only -2^127 may reach the top bit...
-                if ((session._hi & Int64.MinValue) != 0)
+                if ((value._hi & Int64.MinValue) != 0)
                 {
-                    if (session._lo != 0 || (session._hi & Int64.MaxValue) != 0 || sign > 0)
+                    if (value._lo != 0 || (value._hi & Int64.MaxValue) != 0 || sign > 0)
                         throw new OverflowException();
                 }
 
@@ -834,9 +832,9 @@ namespace SyveNor
                 throw new FormatException("Input string was not in a correct format.");
 
             if (sign < 0)
-                session = -session;
+                value = -value;
 
-            return session;
+            return value;
 
         }
 
@@ -849,12 +847,12 @@ namespace SyveNor
             }
             catch
             {
-                result = (Int128)0;
+                result = 0;
                 return false;
             }
         }
 
-        #endregion // Add Methods to actually work with the data type.
+        #endregion // Parsing
 
     }
 }
