@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using System.Linq;
-using System.Windows.Forms;
 
 namespace SyveNor
 {
@@ -17,7 +15,7 @@ namespace SyveNor
             CompressedCurrent = DecompressedCurrent = 0;
             DecompressedBuffer.Clear();
 
-            if (CompressedContainer[CompressedCurrent] == (byte)0x01)
+            if (CompressedContainer[CompressedCurrent] == 0x01)
             {
                 CompressedCurrent++;
                 while (CompressedCurrent < CompressedRecordEnd)
@@ -59,9 +57,7 @@ namespace SyveNor
 
         private int ExtractCompressedChunkSize(ushort Header)
         {
-            int size;
-            size = (Header & 4095) + 3;
-            return size;
+            return (Header & 4095) + 3;
         }
 
         private int ExtractCompressedChunkFlag(ushort Header)
@@ -134,20 +130,18 @@ namespace SyveNor
         private void UnpackCopyToken(ushort Token, out ushort Offset, out ushort Length)
         {
             CopyTokenHelp(out ushort lengthMask, out ushort offsetMask, out ushort bitCount, out ushort max);
-            Length = (ushort)((ushort)(Token & lengthMask) + 3);
-            ushort temp1 = (ushort)(Token & offsetMask);
-            ushort temp2 = (ushort)(16 - bitCount);
-            Offset = (ushort)((ushort)(temp1 >> temp2) + 1);
+            Length = (ushort)((Token & lengthMask) + 3);
+            Offset = (ushort)(((Token & offsetMask) >> (16 - bitCount)) + 1);
         }
 
-        private void CopyTokenHelp(out ushort LengthMask, out ushort OffsetMask, out ushort BitCount, out ushort MaximumLenght)
+        private void CopyTokenHelp(out ushort LengthMask, out ushort OffsetMask, out ushort BitCount, out ushort MaximumLength)
         {
             int difference = DecompressedCurrent - DecompressedChunkStart;
-            int logDifference = Math.Max((int)Math.Ceiling(Math.Log((double)difference, 2)), 4);
+            int logDifference = Math.Max((int)Math.Ceiling(Math.Log(difference, 2)), 4);
             BitCount = (ushort)logDifference;
             LengthMask = (ushort)(0xFFFF >> BitCount);
             OffsetMask = (ushort)~LengthMask;
-            MaximumLenght = (ushort)((ushort)(0xFFFF >> BitCount) + 3);
+            MaximumLength = (ushort)((0xFFFF >> BitCount) + 3);
         }
     }
 }
