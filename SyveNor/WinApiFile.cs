@@ -468,8 +468,9 @@ namespace SyveNor
         // half, so no device read happens. Copies buffer.Length bytes, not cbToRead.
         Buffer.BlockCopy(m_Cache, (int)m_pointerOffset, buffer, 0, buffer.Length);
         // The logical position moves on past the bytes handed out, as a device read does.
-        FilePointer += Math.Min(cbToRead, (uint)buffer.Length);
-        return Math.Min(cbToRead, (uint)buffer.Length);
+        uint cbCopied = Math.Min(cbToRead, (uint)buffer.Length);
+        FilePointer += cbCopied;
+        return cbCopied;
       }
 
       // Twice the rounded request, so a request starting anywhere in the first block still fits;
